@@ -10,6 +10,12 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
 {
     static class Extends
     {
+        static Extends()
+        {
+            // .NET 要先登记代码页编码，才能取到 GBK
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// Concatenates the arrays in list order; an empty list gives an empty array, and a null
         /// element throws.

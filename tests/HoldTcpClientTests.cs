@@ -1,0 +1,69 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Raldatro.CardManager.RemoteService.NorraTro.Library;
+using Raldatro.Framework.Network.LongOpenNet;
+using Raldatro.Framework.Network.LongOpenNet.Data;
+using Raldatro.Framework.Network.LongOpenNet.Receivers;
+using Raldatro.Framework.Network.LongOpenNet.Sockets;
+using Xunit;
+
+namespace Raldatro.CardManager.RemoteService.NorraTro.Tests
+{
+    public class HoldTcpClientTests
+    {
+        static OpenTcpClient NewClient()
+        {
+            return new OpenTcpClient(SocketFactory.Create(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp), new StreamPool(), new Receiver(), new SocketAsyncEventArgsPool(1024, 1));
+        }
+
+        [Fact]
+        public void QuietLineGetsHeartbeatsThenIsClosed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new HoldTcpClient(NewClient(), () => new byte[] { 0xAB }, 100, 100, 2);
+            client.Connect((IPEndPoint)listener.LocalEndpoint);
+            using (var peer = listener.AcceptSocket())
+            {
+                peer.ReceiveTimeout = 5000;
+                var buffer = new byte[16];
+                var received = 0;
+                int n;
+                // 两次心跳之后没有回应，客户端关闭连接
+                while ((n = peer.Receive(buffer, received, buffer.Length - received, SocketFlags.None)) > 0) received += n;
+                Assert.Equal(new byte[] { 0xAB, 0xAB }, new ArraySegment<byte>(buffer, 0, received).ToArray());
+                Assert.False(client.IsConnecting);
+                Assert.Equal(ConnectionCloseReason.Active, client.CloseReason);
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void AnswerFromPeerPutsHeartbeatOff()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new HoldTcpClient(NewClient(), () => new byte[] { 0xAB }, 300, 300, 1);
+            client.Connect((IPEndPoint)listener.LocalEndpoint);
+            using (var peer = listener.AcceptSocket())
+            {
+                var buffer = new byte[16];
+                for (int i = 0; i < 5; i++)
+                {
+                    Thread.Sleep(150);
+                    peer.Send(new byte[] { 0x01 });
+                }
+                Assert.Equal(0, peer.Available);
+                Assert.True(client.IsConnecting);
+                // 对端不再说话，心跳才发出
+                peer.ReceiveTimeout = 5000;
+                Assert.Equal(1, peer.Receive(buffer));
+                Assert.Equal(0xAB, buffer[0]);
+            }
+            client.Close(ConnectionCloseReason.Active);
+            listener.Stop();
+        }
+    }
+}
