@@ -87,10 +87,11 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         {
             LoggerHelper.GetLogger().Debug("处理登录回复消息");
             CmppConnectResponse response = new CmppConnectResponse();
-            // Returns true whatever the status. A nonzero status is only logged.
+            // Returns whether the status is 0; a nonzero status is logged, and the refused login
+            // closes the link.
             Serializer.Deserialize(buffer, response);
             if (response.Status != 0) LoggerHelper.GetLogger().Error(response.GetStatusMessage());
-            return true;
+            return response.Status == 0;
         }
 
         private void Client_LogoutCallback(IConnection connection)
