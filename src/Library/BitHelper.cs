@@ -67,8 +67,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 		public static Byte[] LeftMove(this Byte[] source, Int32 count)
 		{
 			if (source == null) throw new ArgumentNullException(nameof(source));
-			// Negative counts and counts above 8 are not rejected by this check.
-			if (count < 0 && count > 8) throw new ArgumentOutOfRangeException(nameof(count));
+			if (count < 0 || count > 8) throw new ArgumentOutOfRangeException(nameof(count));
 			if (count == 0) return source;
 			// 字节左移
 			var target = new Byte[source.Length];
@@ -94,7 +93,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 		public static Byte[] RightMove(this Byte[] source, Int32 count)
 		{
 			if (source == null) throw new ArgumentNullException(nameof(source));
-			if (count < 0 && count > 8) throw new ArgumentOutOfRangeException(nameof(count));
+			if (count < 0 || count > 8) throw new ArgumentOutOfRangeException(nameof(count));
 			if (count == 0) return source;
 			// 字节右移
 			var target = new Byte[source.Length];
@@ -136,9 +135,10 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 
 			// 左移截取的数据
 			var n1 = offset % 8;
-			// Shifting right and then left by n2 clears the trailing bits beyond the selection.
+			// Shifting right and then left by n2 clears the trailing bits beyond the selection; a
+			// selection that ends on a byte boundary (n2 == 8) has none to clear.
 			var n2 = 8 - n1 - count % 8;
-			if (n2 > 0)
+			if (n2 > 0 && n2 < 8)
 			{
 				target = LeftMove(RightMove(target, n2), n2);
 			}
@@ -196,7 +196,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			}
 
 			// 将源字节和目标数据合并
-			var n3 = (Int32)Math.Floor(n2 / (Double)8);
+			var n3 = (Int32)Math.Floor(sourceOffset / (Double)8);
 			for (int i = 0; i < n1.Length; i++)
 			{
 				source[i + n3] = (Byte)(source[i + n3] | n1[i]);

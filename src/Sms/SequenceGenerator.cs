@@ -32,10 +32,8 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             {
                 // Increments wrap from uint.MaxValue back to 0.
                 Store++;
+                return Store;
             }
-            // Store is read after the lock is released, so a concurrent call can make two callers
-            // see the same value.
-            return Store;
         }
     }//end class
 }
