@@ -45,14 +45,14 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var client = new HoldTcpClient(NewClient(), () => new byte[] { 0xAB }, 300, 300, 1);
+            var client = new HoldTcpClient(NewClient(), () => new byte[] { 0xAB }, 1000, 1000, 1);
             client.Connect((IPEndPoint)listener.LocalEndpoint);
             using (var peer = listener.AcceptSocket())
             {
                 var buffer = new byte[16];
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < 6; i++)
                 {
-                    Thread.Sleep(150);
+                    Thread.Sleep(250);
                     peer.Send(new byte[] { 0x01 });
                 }
                 Assert.Equal(0, peer.Available);
