@@ -18,6 +18,10 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Tests
             Assert.Equal(new byte[] { 0xAB }, BitHelper.Substr(source, 0, 8));
             // 不在边界上：第 3 位起 10 位，左对齐，其余清零
             Assert.Equal(new byte[] { 0x5E, 0x40 }, BitHelper.Substr(source, 3, 10));
+            // 跨入多一个字节的选取
+            var three = new byte[] { 0xAB, 0xCD, 0xEF };
+            Assert.Equal(new byte[] { 0xBC }, BitHelper.Substr(three, 4, 8));
+            Assert.Equal(new byte[] { 0xF3, 0x70 }, BitHelper.Substr(three, 6, 12));
 
             var target = new byte[4];
             BitHelper.SetBit(target, 8, new byte[] { 0xFF }, 0, 8);
@@ -25,6 +29,12 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Tests
             target = new byte[4];
             BitHelper.SetBit(target, 18, new byte[] { 0xF0 }, 0, 4);
             Assert.Equal(new byte[] { 0x00, 0x00, 0x3C, 0x00 }, target);
+            target = new byte[3];
+            BitHelper.SetBit(target, 4, new byte[] { 0xFF }, 0, 8);
+            Assert.Equal(new byte[] { 0x0F, 0xF0, 0x00 }, target);
+            target = new byte[3];
+            BitHelper.SetBit(target, 6, new byte[] { 0, 0, 0, 0x1B }, 27, 5);
+            Assert.Equal(new byte[] { 0x03, 0x60, 0x00 }, target);
 
             Assert.Equal(new byte[] { 0x02, 0x02 }, BitHelper.LeftMove(new byte[] { 0x01, 0x01 }, 1));
             Assert.Equal(new byte[] { 0x00, 0x80 }, BitHelper.RightMove(new byte[] { 0x01, 0x00 }, 1));

@@ -122,23 +122,22 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			if (count <= 0 || count > source.Length * 8 - offset) throw new ArgumentOutOfRangeException(nameof(count));
 
 			// 分配新字节
-			var target = new Byte[(Int32)Math.Ceiling((Double)count / 8)];
+			var n1 = offset % 8;
+			var target = new Byte[(Int32)Math.Ceiling((Double)(n1 + count) / 8)];
 
 			// 从源字节中复制数据
 			var i = (Int32)Math.Floor((Double)offset / 8);
 			for (int j = 0; j < target.Length; j++)
 			{
-				// Copies ceil(count/8) bytes starting at the byte that holds offset; a selection
-				// that crosses into one more byte does not take that byte.
+				// Copies every byte the selection spans, starting at the byte that holds offset.
 				target[j] = source[j + i];
 			}
 
 			// 左移截取的数据
-			var n1 = offset % 8;
 			// Shifting right and then left by n2 clears the trailing bits beyond the selection; a
-			// selection that ends on a byte boundary (n2 == 8) has none to clear.
-			var n2 = 8 - n1 - count % 8;
-			if (n2 > 0 && n2 < 8)
+			// selection that ends on a byte boundary (n2 == 0) has none to clear.
+			var n2 = (8 - (n1 + count) % 8) % 8;
+			if (n2 > 0)
 			{
 				target = LeftMove(RightMove(target, n2), n2);
 			}
@@ -148,6 +147,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 				target = LeftMove(target, n1);
 			}
 
+			Array.Resize(ref target, (Int32)Math.Ceiling((Double)count / 8));
 			return target;
 		}
 
@@ -192,6 +192,8 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			var n2 = sourceOffset % 8;
 			if (n2 > 0)
 			{
+				// Grown to the bytes the write spans, so the bits shifted out land in the next byte.
+				Array.Resize(ref n1, (Int32)Math.Ceiling((Double)(n2 + count) / 8));
 				n1 = RightMove(n1, n2);
 			}
 
