@@ -19,6 +19,29 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Tests
         }
 
         [Fact]
+        public void KeepTcpClientRethrowsOnceItsRetriesAreSpent()
+        {
+            // 关掉的端口，每次连接都被拒绝
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var remoteEP = (IPEndPoint)listener.LocalEndpoint;
+            listener.Stop();
+            var made = 0;
+            Func<IOpenClient> create = () =>
+            {
+                if (++made > 10) throw new InvalidOperationException("重试不停");
+                return NewClient();
+            };
+            var client = new KeepTcpClient(create, 3);
+            Assert.Throws<SocketException>(() => client.Connect(remoteEP));
+            Assert.Equal(3, made);
+            // 再连一次、或重试次数为 0，都只再试一次
+            Assert.Throws<SocketException>(() => client.Connect(remoteEP));
+            Assert.Throws<SocketException>(() => new KeepTcpClient(create, 0).Connect(remoteEP));
+            Assert.Equal(5, made);
+        }
+
+        [Fact]
         public void QuietLineGetsHeartbeatsThenIsClosed()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

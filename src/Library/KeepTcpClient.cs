@@ -114,7 +114,8 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
             RetryCountInitValue = retryCount;
             Locker = new object();
             // The budget is reset here and before each reconnect in Send, but not at the start of
-            // Connect. A direct Connect call after failed attempts gets only what is left.
+            // Connect. A direct Connect call after failed attempts gets only what is left, and at
+            // least one attempt.
             RetryCount = RetryCountInitValue;
             Waiting = new AutoResetEvent(false);
         }
@@ -142,16 +143,16 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
                 {
                     // Only login and socket failures are retried; any other exception leaves the
                     // loop at once. Example: retryCount 3 allows three attempts and rethrows the
-                    // third failure.
-                    RetryCount--;
-                    if (RetryCount == 0)
+                    // third failure; retryCount 0 allows one.
+                    if (RetryCount <= 1)
                         throw;
+                    RetryCount--;
                 }
                 catch (SocketException)
                 {
-                    RetryCount--;
-                    if (RetryCount == 0)
+                    if (RetryCount <= 1)
                         throw;
+                    RetryCount--;
                 }
             }
         }
