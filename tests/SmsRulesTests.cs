@@ -1,5 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Raldatro.CardManager.RemoteService.NorraTro.Sms;
 using Raldatro.CardManager.RemoteService.NorraTro.Sms.Data;
 using Xunit;
@@ -67,6 +70,56 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Tests
             new byte[] { 0x05, 0x00, 0x03, 0x2A, 0x02, index }.CopyTo(buffer, 0);
             body.CopyTo(buffer, 6);
             return buffer;
+        }
+
+        // 测试里的网关一端：按 Total_Length 读一整帧
+        static byte[] ReadFrame(Socket peer)
+        {
+            var frame = new byte[4];
+            for (int n = 0, got = 1; n < frame.Length && got > 0; n += got)
+            {
+                got = peer.Receive(frame, n, frame.Length - n, SocketFlags.None);
+                if (n + got == 4) Array.Resize(ref frame, frame[0] << 24 | frame[1] << 16 | frame[2] << 8 | frame[3]);
+            }
+            return frame;
+        }
+
+        [Fact]
+        public void MessageServerSubmitsUcs2AndAnswersTerminate()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var accept = Task.Run(() =>
+            {
+                var socket = listener.AcceptSocket();
+                socket.ReceiveTimeout = 5000;
+                // CMPP_CONNECT_RESP：同一流水号，Status 0
+                var response = new byte[33];
+                response[3] = 33;
+                response[4] = 0x80;
+                response[7] = 0x01;
+                Array.Copy(ReadFrame(socket), 8, response, 8, 4);
+                socket.Send(response);
+                return socket;
+            });
+            var server = new MessageServer("svc", "gw-key-1", "901234", "1064899");
+            server.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            using (var peer = accept.Result)
+            {
+                // 内容按 UCS-2 送出，短信中心不再转换
+                server.SendMessage("1440312345601", "查询 ip");
+                var submit = new CmppSubmit();
+                Serializer.Deserialize(ReadFrame(peer), submit);
+                Assert.Equal(8, submit.MsgFormat);
+                Assert.Equal("查询 ip", Extends.BytesToString(submit.MsgContent, submit.MsgFormat));
+
+                // 网关要终止连接，回 CMPP_TERMINATE_RESP
+                peer.Send(Serializer.Serialize(new CmppTerminate(), 9u));
+                var response = Serializer.DeserializeHeader(ReadFrame(peer));
+                Assert.Equal(0x80000002u, response.CommandId);
+                Assert.Equal(9u, response.SequenceId);
+            }
+            listener.Stop();
         }
 
         [Fact]

@@ -125,6 +125,10 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
                     LoggerHelper.GetLogger().Debug("处理链接检测");
                     DealActiveTest(buffer, header);
                     break;
+                case 0x00000002:  // 处理终止连接
+                    LoggerHelper.GetLogger().Debug("处理终止连接");
+                    Client.Send(Serializer.Serialize(new CmppTerminateResponse(), header.SequenceId));
+                    break;
 
                 // RESPONSE
 
@@ -276,7 +280,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         }
 
         // 发送短信
-        // 内容必须是 Unicode 格式的，否则短信中心会自动再次转换格式，导致乱码
+        // 非 ASCII 内容必须是 Unicode 格式的，否则短信中心会自动再次转换格式，导致乱码
         public void SendMessage(string number, string content)
         {
             CmppSubmit body = new CmppSubmit();
@@ -297,7 +301,8 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             body.FeeTerminalType = 0;       // 被计费用户的号码类型，0：真实号码；1：伪码
             body.TpPid = 0;                 // GSM 协议类型
             body.TpUdhi = 0;                // GSM 协议类型,指示协议头中是否带有长短信的信息，0 代表不含消息头，1 代表包含消息头
-            body.MsgFormat = 0;             // 信息格式,0:GB 1:ASCII 2:IA5 3:B_Binary;4:ISO8859-1;8:ISO/IEC10646
+            // 含非 ASCII 字符的内容按 UCS-2 发送；纯 ASCII 在 GB 里字节不变，仍按 GB
+            body.MsgFormat = (content ?? "").Any(c => c > 0x7F) ? (byte)Format.USCII2 : (byte)0; // 信息格式,0:GB 1:ASCII 2:IA5 3:B_Binary;4:ISO8859-1;8:ISO/IEC10646
             body.MsgSrc = GatewayCode;          // 信息内容来源(SP_Id)
             body.FeeType = "01";            // 资费类别: 01:对“计费用户号码”免费 02:对“计费用户号码”按条计信息费 03:对“计费用户号码”按包月收取信息费
             body.FeeCode = "000000";        // 资费代码(以分为单位)
