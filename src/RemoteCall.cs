@@ -49,7 +49,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro
         {
             // The id is AppId, then a 14-character timestamp, then an 8-digit counter. For
             // example, AppId "A1" with counter 42 gives "A1" + timestamp + "00000042".
-            return this.AppId + DateTime.Now.ToString("yyyyMMddhhmmss") + RemoteCall.Generator.Next().ToString("D8");
+            return this.AppId + DateTime.Now.ToString("yyyyMMddHHmmss") + RemoteCall.Generator.Next().ToString("D8");
         }
 
         // 创建 Url

@@ -131,11 +131,12 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         public override void Connect(IPEndPoint remoteEP)
         {
             base.Connect(remoteEP);
-            // The wait's result is ignored; on timeout IsLogin is still false, so the same
-            // exception is thrown.
+            // The wait's result is ignored; on timeout IsLogin is still false, so the connection
+            // is closed and the same exception is thrown.
             Waiting.WaitOne(this.LoginTimeout);
             if (!IsLogin)
             {
+                Close(default(ConnectionCloseReason));
                 throw new LoginException("登录失败");
             }
         }

@@ -146,8 +146,9 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         /// <param name="connection"></param>
         private void Client_LoginCallback(IConnection connection)
         {
-            // Each login starts with the full budget and a new timer.
+            // Each login starts with the full budget and a new timer; the previous one is disposed.
             RetryCount = RetryCountInitValue;
+            if (Timer != null) Timer.Dispose();
             Timer = new Timer(Timer_Callback, null, HeartTime, Timeover);
         }
 
@@ -191,7 +192,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         /// 关闭
         /// </summary>
         /// <param name="reason"></param>
-        public void Close(ConnectionCloseReason reason) { TcpClient.Close(reason); }
+        public void Close(ConnectionCloseReason reason) { if (Timer != null) Timer.Dispose(); TcpClient.Close(reason); }
 
         /// <summary>
         /// 发送消息
@@ -228,6 +229,6 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         /// <summary>
         /// 释放
         /// </summary>
-        public void Dispose() { TcpClient.Dispose(); }
+        public void Dispose() { if (Timer != null) Timer.Dispose(); TcpClient.Dispose(); }
     }
 }

@@ -99,11 +99,11 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         public static MessageHeader DeserializeHeader(byte[] buffer)
         {
             // A header is 12 bytes: total length, command id and sequence id, each 4 bytes.
-            if (buffer.Length < 12) throw new ArgumentOutOfRangeException("数组长度不足 12 位。", "buffer");
+            if (buffer.Length < 12) throw new ArgumentOutOfRangeException("buffer", "数组长度不足 12 位。");
             // The first 4 bytes (big-endian) must equal the whole buffer's length, so the buffer
             // must hold exactly one complete message.
             if (buffer.Length != BitConverter.ToUInt32(buffer.GetBytes(0, 4).Reverse(), 0))
-                throw new ArgumentOutOfRangeException("数组和定义的长度不一致。", "buffer");
+                throw new ArgumentOutOfRangeException("buffer", "数组和定义的长度不一致。");
             var reader = new ArrayReader<byte>(buffer);
             var header = new MessageHeader();
             SetDeserializeContext(header, reader);
@@ -124,9 +124,9 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         /// </summary>
         public static MessageHeader Deserialize<TBody>(byte[] buffer, TBody body)
         {
-            if (buffer.Length < 12) throw new ArgumentOutOfRangeException("数组长度不足 12 位。", "buffer");
+            if (buffer.Length < 12) throw new ArgumentOutOfRangeException("buffer", "数组长度不足 12 位。");
             if (buffer.Length != BitConverter.ToUInt32(buffer.GetBytes(0, 4).Reverse(), 0))
-                throw new ArgumentOutOfRangeException("数组和定义的长度不一致。", "buffer");
+                throw new ArgumentOutOfRangeException("buffer", "数组和定义的长度不一致。");
             var reader = new ArrayReader<byte>(buffer);
             var header = new MessageHeader();
             SetDeserializeContext(header, reader);
