@@ -44,12 +44,12 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			// zero.
 			var target = source;
 			// 先取出右侧不用的位
-			var n1 = 8 - offset - count;
-			if (n1 > 0)
+			var rightCount = 8 - offset - count;
+			if (rightCount > 0)
 			{
-				// The double cast clears the bits to the right of the selection, e.g. 0b10110111
-				// with offset 2 and count 3 gives 0b10110000.
-				target = (Byte)(((Byte)(target >> n1)) << n1);
+				// Shifting right and back clears the bits to the right of the selection, e.g.
+				// 0b10110111 with offset 2 and count 3 gives 0b10110000.
+				target = (Byte)((target >> rightCount) << rightCount);
 			}
 			// 将要截取的值移开左侧不用的位
 			if (offset > 0)
@@ -77,7 +77,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 
 				// Runs from the last byte to the first so that bits carried out of byte i+1 go
 				// into byte i; bits out of byte 0 are dropped.
-				int m = (int)source[i] << count;
+				int m = source[i] << count;
 				m |= overflow;
 				overflow = (Byte)(m >> 8);
 				target[i] = (Byte)m;
@@ -102,10 +102,10 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			{
 				// Runs from the first byte to the last; bits carried out of the last byte are
 				// dropped.
-				target[i] = (Byte)(((int)source[i] >> count) | overflow);
+				target[i] = (Byte)((source[i] >> count) | overflow);
 				// The carry keeps the low bits of the current byte shifted to the top of the next
 				// byte, cut to 8 bits.
-				overflow = (Byte)(((int)source[i]) << (8 - count));
+				overflow = (Byte)(source[i] << (8 - count));
 			}
 			return target;
 		}
@@ -122,29 +122,29 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			if (count <= 0 || count > source.Length * 8 - offset) throw new ArgumentOutOfRangeException(nameof(count));
 
 			// 分配新字节
-			var n1 = offset % 8;
-			var target = new Byte[(Int32)Math.Ceiling((Double)(n1 + count) / 8)];
+			var bitOffset = offset % 8;
+			var target = new Byte[(Int32)Math.Ceiling((Double)(bitOffset + count) / 8)];
 
 			// 从源字节中复制数据
-			var i = (Int32)Math.Floor((Double)offset / 8);
+			var byteOffset = (Int32)Math.Floor((Double)offset / 8);
 			for (int j = 0; j < target.Length; j++)
 			{
 				// Copies every byte the selection spans, starting at the byte that holds offset.
-				target[j] = source[j + i];
+				target[j] = source[j + byteOffset];
 			}
 
 			// 左移截取的数据
-			// Shifting right and then left by n2 clears the trailing bits beyond the selection; a
-			// selection that ends on a byte boundary (n2 == 0) has none to clear.
-			var n2 = (8 - (n1 + count) % 8) % 8;
-			if (n2 > 0)
+			// Shifting right and then left by rightCount clears the trailing bits beyond the
+			// selection; a selection that ends on a byte boundary (rightCount == 0) has none to clear.
+			var rightCount = (8 - (bitOffset + count) % 8) % 8;
+			if (rightCount > 0)
 			{
-				target = LeftMove(RightMove(target, n2), n2);
+				target = LeftMove(RightMove(target, rightCount), rightCount);
 			}
 
-			if (n1 > 0)
+			if (bitOffset > 0)
 			{
-				target = LeftMove(target, n1);
+				target = LeftMove(target, bitOffset);
 			}
 
 			Array.Resize(ref target, (Int32)Math.Ceiling((Double)count / 8));
@@ -165,16 +165,16 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 			// The selection must fit within one byte on both sides.
 			if (count <= 0 || count > 8 - targetOffset || count > 8 - sourceOffset) throw new ArgumentOutOfRangeException(nameof(count));
 
-			var n1 = Substr(target, targetOffset, count);
+			var bits = Substr(target, targetOffset, count);
 
 			// 将截取的数据右移动到目标位置
 			if (sourceOffset > 0)
 			{
-				n1 >>= sourceOffset;
+				bits >>= sourceOffset;
 			}
 			// Bits are ORed in, so they can only be set, never cleared; the source byte should
 			// start as zero there.
-			return (Byte)(source | n1);
+			return (Byte)(source | bits);
 		}
 
 		/// <summary>
@@ -186,22 +186,22 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 		/// <param name="count">要填充的字节数据长度，是要截取的数据的长度。</param>
 		public static void SetBit(this Byte[] source, Int32 sourceOffset, Byte[] target, Int32 targetOffset, Int32 count)
 		{
-			var n1 = Substr(target, targetOffset, count);
+			var bits = Substr(target, targetOffset, count);
 
 			// 将截取的数据右移动到目标位置
-			var n2 = sourceOffset % 8;
-			if (n2 > 0)
+			var bitOffset = sourceOffset % 8;
+			if (bitOffset > 0)
 			{
 				// Grown to the bytes the write spans, so the bits shifted out land in the next byte.
-				Array.Resize(ref n1, (Int32)Math.Ceiling((Double)(n2 + count) / 8));
-				n1 = RightMove(n1, n2);
+				Array.Resize(ref bits, (Int32)Math.Ceiling((Double)(bitOffset + count) / 8));
+				bits = RightMove(bits, bitOffset);
 			}
 
 			// 将源字节和目标数据合并
-			var n3 = (Int32)Math.Floor(sourceOffset / (Double)8);
-			for (int i = 0; i < n1.Length; i++)
+			var byteOffset = (Int32)Math.Floor(sourceOffset / (Double)8);
+			for (int i = 0; i < bits.Length; i++)
 			{
-				source[i + n3] = (Byte)(source[i + n3] | n1[i]);
+				source[i + byteOffset] = (Byte)(source[i + byteOffset] | bits[i]);
 			}
 		}
 	}
