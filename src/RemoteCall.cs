@@ -64,9 +64,9 @@ namespace Raldatro.CardManager.RemoteService.NorraTro
             // The token is the lowercase hex SHA-256 of AppId, Password and transId concatenated.
             // The same transId must be sent in the query, so both must come from one CreateTransId
             // call.
-            byte[] sbp = Encoding.ASCII.GetBytes(AppId + Password + transId);
+            byte[] source = Encoding.ASCII.GetBytes(AppId + Password + transId);
             var sha = new SHA256CryptoServiceProvider();
-            byte[] hash = sha.ComputeHash(sbp);
+            byte[] hash = sha.ComputeHash(source);
             return BitConverter.ToString(hash).Replace("-", "").ToLower();
         }
 

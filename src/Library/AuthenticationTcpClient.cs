@@ -22,7 +22,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
 
         AutoResetEvent Waiting { get; set; }
         Func<Byte[]> GetLoginMessage { get; set; }
-        Func<Byte[], Boolean> DealLoginResponseMesssage { get; set; }
+        Func<Byte[], Boolean> DealLoginResponseMessage { get; set; }
         public event Callback AuthenticatedCallback;
 
         /// <summary>
@@ -51,8 +51,8 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         /// </summary>
         /// <param name="localEP"></param>
         /// <param name="getLoginMessage">用于获取连接认证的消息。</param>
-        /// <param name="dealLoginResponseMesssage">处理连接认证的响应消息。</param>
-        public AuthenticationTcpClient(IPEndPoint localEP, StreamPool streamPool, SocketAsyncEventArgsPool saeaPool, Func<Byte[]> getLoginMessage, Func<Byte[], Boolean> dealLoginResponseMesssage)
+        /// <param name="dealLoginResponseMessage">处理连接认证的响应消息。</param>
+        public AuthenticationTcpClient(IPEndPoint localEP, StreamPool streamPool, SocketAsyncEventArgsPool saeaPool, Func<Byte[]> getLoginMessage, Func<Byte[], Boolean> dealLoginResponseMessage)
             : base(null, streamPool, new Receiver(), saeaPool)
         {
             if (localEP == null) throw new ArgumentNullException("localEP");
@@ -66,13 +66,13 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
             this.Client.Bind(localEP);
             this.LoginCallback += AuthenticationTcpClient_LoginCallback;
             this.GetLoginMessage = getLoginMessage;
-            this.DealLoginResponseMesssage = dealLoginResponseMesssage;
+            this.DealLoginResponseMessage = dealLoginResponseMessage;
         }
 
-        public AuthenticationTcpClient(StreamPool streamPool, SocketAsyncEventArgsPool saeaPool, Func<Byte[]> getLoginMessage, Func<Byte[], Boolean> dealLoginResponseMesssage)
-            : this(AddressFamily.InterNetwork, streamPool, saeaPool, getLoginMessage, dealLoginResponseMesssage) { }
+        public AuthenticationTcpClient(StreamPool streamPool, SocketAsyncEventArgsPool saeaPool, Func<Byte[]> getLoginMessage, Func<Byte[], Boolean> dealLoginResponseMessage)
+            : this(AddressFamily.InterNetwork, streamPool, saeaPool, getLoginMessage, dealLoginResponseMessage) { }
 
-        public AuthenticationTcpClient(AddressFamily family, StreamPool streamPool, SocketAsyncEventArgsPool saeaPool, Func<Byte[]> getLoginMessage, Func<Byte[], Boolean> dealLoginResponseMesssage)
+        public AuthenticationTcpClient(AddressFamily family, StreamPool streamPool, SocketAsyncEventArgsPool saeaPool, Func<Byte[]> getLoginMessage, Func<Byte[], Boolean> dealLoginResponseMessage)
             : base(null, streamPool, new Receiver(), saeaPool)
         {
             if (family != AddressFamily.InterNetwork && family != AddressFamily.InterNetworkV6)
@@ -84,7 +84,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
             this.Client = SocketFactory.Create(family, SocketType.Stream, ProtocolType.Tcp);
             this.LoginCallback += AuthenticationTcpClient_LoginCallback;
             this.GetLoginMessage = getLoginMessage;
-            this.DealLoginResponseMesssage = dealLoginResponseMesssage;
+            this.DealLoginResponseMessage = dealLoginResponseMessage;
         }
 
         void AuthenticationTcpClient_LoginCallback(IConnection connection)
@@ -106,7 +106,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
                 // exactly one complete reply.
                 var buffer = new Byte[stream.Length];
                 stream.Read(buffer, 0, buffer.Length);
-                this.IsLogin = DealLoginResponseMesssage(buffer);
+                this.IsLogin = DealLoginResponseMessage(buffer);
                 if (!this.IsLogin)
                 {
                     // A rejected login closes the connection before Connect wakes up and throws.

@@ -56,9 +56,9 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         public static Byte[] StringToBytes(this String source, Byte format)
         {
             if (source == null) source = String.Empty;
-            // USCII2 text is encoded as big-endian UTF-16 with no byte order mark; every other
+            // UCS2 text is encoded as big-endian UTF-16 with no byte order mark; every other
             // format falls back to GBK.
-            if (format == (Byte)Format.USCII2)
+            if (format == (Byte)Format.UCS2)
             {
                 return Encoding.BigEndianUnicode.GetBytes(source);
             }
@@ -87,7 +87,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         {
             if (source == null || source.Length == 0) return String.Empty;
 
-            if (format == (Byte)Format.USCII2)
+            if (format == (Byte)Format.UCS2)
             {
 
                 // Leading bytes below 0x0A are skipped as a prefix; when the last of them is 0 it
@@ -168,13 +168,13 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             ILength attribute = source.GetCustomAttribute<LengthAttribute>();
             if (attribute == null)
             {
-                var attr2 = source.GetCustomAttribute<VarLengthAttribute>();
-                if (attr2 == null)
+                var varLength = source.GetCustomAttribute<VarLengthAttribute>();
+                if (varLength == null)
                 {
                     throw new ApplicationException($"{source.DeclaringType.FullName}.{source.Name} 字符串属性没有定义长度");
                 }
-                attr2.SetLength(type, target);
-                attribute = attr2;
+                varLength.SetLength(type, target);
+                attribute = varLength;
             }
             return attribute;
         }

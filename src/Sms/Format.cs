@@ -8,6 +8,6 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         /// <summary>
         /// 8:ISO/IEC10646，即 UCS-2
         /// </summary>
-        USCII2 = 8
+        UCS2 = 8
     }
 }

@@ -16,7 +16,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         ObjectCache Cache = MemoryCache.Default;
 
         public byte Length { get; private set; }
-        public byte Format { get; private set; }
+        public byte ElementId { get; private set; }
         public byte Count { get; private set; }
         public byte Index { get; private set; }
 
@@ -35,7 +35,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             Length = buffer[0];
             if (buffer.Length < Length + 1) throw new ArgumentOutOfRangeException("buffer");
 
-            Format = buffer[1];
+            ElementId = buffer[1];
             if (buffer[2] != (buffer[0] - 2)) throw new FormatException("buffer 的第三字节长度不对。");
 
             Count = buffer[Length - 1];

@@ -285,11 +285,11 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         {
             CmppSubmit body = new CmppSubmit();
 
-            List<byte[]> li = new List<byte[]>();
-            li.Add(new byte[4]);
+            List<byte[]> msgId = new List<byte[]>();
+            msgId.Add(new byte[4]);
             // MsgId is 8 bytes: four zero bytes, then the counter in big-endian order.
-            li.Add(Extends.Reverse(BitConverter.GetBytes(MessageIdGenerator.Next())));
-            body.MsgId = Extends.Combine(li);        // 消息标识
+            msgId.Add(Extends.Reverse(BitConverter.GetBytes(MessageIdGenerator.Next())));
+            body.MsgId = Extends.Combine(msgId);        // 消息标识
 
             body.PkTotal = 1;       // 相同 MsgId 的消息总条数，从 1 开始
             body.PkNumber = 1;      // 相同 MsgId 的消息序号，从 1 开始
@@ -302,7 +302,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             body.TpPid = 0;                 // GSM 协议类型
             body.TpUdhi = 0;                // GSM 协议类型,指示协议头中是否带有长短信的信息，0 代表不含消息头，1 代表包含消息头
             // 含非 ASCII 字符的内容按 UCS-2 发送；纯 ASCII 在 GB 里字节不变，仍按 GB
-            body.MsgFormat = (content ?? "").Any(c => c > 0x7F) ? (byte)Format.USCII2 : (byte)0; // 信息格式,0:GB 1:ASCII 2:IA5 3:B_Binary;4:ISO8859-1;8:ISO/IEC10646
+            body.MsgFormat = (content ?? "").Any(c => c > 0x7F) ? (byte)Format.UCS2 : (byte)0; // 信息格式,0:GB 1:ASCII 2:IA5 3:B_Binary;4:ISO8859-1;8:ISO/IEC10646
             body.MsgSrc = GatewayCode;          // 信息内容来源(SP_Id)
             body.FeeType = "01";            // 资费类别: 01:对“计费用户号码”免费 02:对“计费用户号码”按条计信息费 03:对“计费用户号码”按包月收取信息费
             body.FeeCode = "000000";        // 资费代码(以分为单位)

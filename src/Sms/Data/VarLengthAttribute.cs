@@ -27,13 +27,10 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms.Data
             PropertyName = propertyName;
         }
 
-        /// <summary>
-        /// The second argument is a byte multiplier per count unit, not a total length.
-        /// </summary>
-        public VarLengthAttribute(String propertyName, UInt32 length)
+        public VarLengthAttribute(String propertyName, UInt32 multiplier)
         {
             PropertyName = propertyName;
-            Multiplier = length;
+            Multiplier = multiplier;
         }
 
         /// <summary>
