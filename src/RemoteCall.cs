@@ -130,8 +130,6 @@ namespace Raldatro.CardManager.RemoteService.NorraTro
         public RealTimeInfoResult GetRealTimeInfo(string sim)
         {
             string ebid = "0001000000083";
-            string transId = CreateTransId();
-            string token = CreateToken(transId);
             string url = string.Format(GetUrl("gprsrealtimeinfo?{0}"), CreateParameter(ebid, sim));
 
             using (VisitResult result = this.Visitor.GetContent(url))

@@ -106,9 +106,9 @@ namespace Raldatro.CardManager.RemoteService.NorraTro
                 card.IccId = card_info.result[0].ICCID;
                 // The card counts as not running for "01" (one-way stop) and "02" (stopped). Every
                 // other code counts as running.
-                card.RunState = (status.result[0].STATUS == "01" || status.result[0].STATUS == "02") ? false : true; // 如果单项停机，则卡停机。
+                card.RunState = !(status.result[0].STATUS == "01" || status.result[0].STATUS == "02"); // 如果单项停机，则卡停机。
                 // Activating is false only for "07".
-                card.Activating = status.result[0].STATUS == "07" ? false : true;
+                card.Activating = status.result[0].STATUS != "07";
                 card.State = StateSet.ContainsKey(status.result[0].STATUS) ? StateSet[status.result[0].STATUS] : "";
                 // Balance is always reset to 0 here, because no balance query is made in this
                 // method.

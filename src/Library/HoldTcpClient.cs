@@ -71,7 +71,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         public IReceiver Receiver { get { return TcpClient.Receiver; } set { TcpClient.Receiver = value; } }
 
         /// <summary>
-        /// 发送、接钱数据流
+        /// 发送、接收数据流
         /// </summary>
         public Stream Stream { get { return TcpClient.Stream; } set { TcpClient.Stream = value; } }
 

@@ -70,7 +70,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         public IReceiver Receiver { get { return TcpClient.Receiver; } set { TcpClient.Receiver = value; } }
 
         /// <summary>
-        /// 发送、接钱数据流
+        /// 发送、接收数据流
         /// </summary>
         public Stream Stream { get { return TcpClient.Stream; } set { TcpClient.Stream = value; } }
 
@@ -185,7 +185,6 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
         /// <returns></returns>
         public bool Send(byte[] buffer, int offset, int count)
         {
-            bool result = false;
             // Only this overload, and Send(byte[]) which calls it, reconnect. SendAsync and the
             // other members use the current client as it is.
             if (!IsConnecting)
@@ -209,8 +208,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Library
                     }
                 }
             }
-            result=TcpClient.Send(buffer, offset, count);
-            return result;
+            return TcpClient.Send(buffer, offset, count);
         }
 
         /// <summary>

@@ -70,13 +70,12 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         // 获得登录消息头数据
         private byte[] GetLoginMessage()
         {
-            string pwd = GatewayKey;
             CmppConnect body = new CmppConnect();
             body.SourceAddr = GatewayCode;
             body.TimeStamp = Extends.ToTimeStamp(DateTime.Now);
             // CMPP connect authenticator: MD5 of source address, nine zero bytes, password and
             // timestamp. The timestamp must be the same value placed in the body.
-            body.AuthenticatorSource = Extends.Md5(body.SourceAddr + Encoding.ASCII.GetString(new byte[9])/*“sourceAddr”+ 9 字节的“0”*/ + pwd + body.TimeStamp);
+            body.AuthenticatorSource = Extends.Md5(body.SourceAddr + Encoding.ASCII.GetString(new byte[9])/*“sourceAddr”+ 9 字节的“0”*/ + GatewayKey + body.TimeStamp);
             byte[] connect = Serializer.Serialize(body, Generator);
             LoggerHelper.GetLogger().Debug("发送 CMMP_CONNECT 消息");
             return connect;
@@ -113,7 +112,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             byte[] buffer = new byte[stream.Length];
             stream.Read(buffer, 0, buffer.Length);
             Extends.WriteHexFile(buffer, "response.log");
-            Data.MessageHeader header = Serializer.DeserializeHeader(buffer);
+            MessageHeader header = Serializer.DeserializeHeader(buffer);
             // Any command id not listed throws NotSupportedException from the receive callback.
             switch (header.CommandId)
             {
@@ -159,7 +158,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         }
 
         //提交短信的响应
-        private void DealSubmitResponse(byte[] buffer, Data.MessageHeader header)
+        private void DealSubmitResponse(byte[] buffer, MessageHeader header)
         {
             CmppSubmitResponse response = new CmppSubmitResponse();
             Serializer.Deserialize(buffer, response);
@@ -200,7 +199,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
         }
 
         // 处理链接检测
-        private void DealActiveTest(byte[] buffer, Data.MessageHeader header)
+        private void DealActiveTest(byte[] buffer, MessageHeader header)
         {
             CmppActiveTestResponse response = new CmppActiveTestResponse();
             // The reply echoes the gateway's sequence id so the gateway can match it to its link
@@ -209,7 +208,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
             LoggerHelper.GetLogger().DebugFormat("发送 CMMP_ACTIVE_TEST_RESP 消息 {0}", header.SequenceId);
         }
 
-        private void DealDeliver(byte[] buffer, Data.MessageHeader header)
+        private void DealDeliver(byte[] buffer, MessageHeader header)
         {
             CmppDeliver body = new CmppDeliver();
             Serializer.Deserialize(buffer, body);
@@ -272,7 +271,7 @@ namespace Raldatro.CardManager.RemoteService.NorraTro.Sms
 
             // A deliver response is sent for every deliver, report or text, echoing MsgId and the
             // sequence id.
-            Data.CmppDeliverResponse response = new Data.CmppDeliverResponse();  // 生成回应消息
+            CmppDeliverResponse response = new CmppDeliverResponse();  // 生成回应消息
             response.MsgId = body.MsgId;
             response.Result = 0x00000000;
             Client.Send(Serializer.Serialize(response, header.SequenceId));
